@@ -23,6 +23,7 @@ public partial class LoginView : UserControl
         InitializeComponent();
 
         // A session stored by an earlier sign-in signs in again without typing; log-out clears it.
+        // MainWindow subscribes to LoginSucceeded before the sign-in's first await returns.
         if (SessionStore.Load() is { } stored)
         {
             UserField.Text = stored.Username;

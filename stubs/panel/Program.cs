@@ -51,8 +51,8 @@ string PlayerApi(string? username, string? password, string? action)
 (int, string, byte[]) Omdb(string? apiKey, string? title)
 {
     var omdb = data["omdb"]!;
-    var answer = (string?)omdb["apiKey"] != apiKey ? new JsonObject { ["Response"] = "False", ["Error"] = "Invalid API key!" }
-        : omdb["titles"]![title ?? ""] is { } poster ? new JsonObject { ["Response"] = "True", ["Title"] = title, ["Poster"] = (string?)poster }
-        : new JsonObject { ["Response"] = "False", ["Error"] = "Movie not found!" };
-    return ((string?)omdb["apiKey"] != apiKey ? 401 : 200, "application/json", Encoding.UTF8.GetBytes(answer.ToJsonString()));
+    var (status, answer) = (string?)omdb["apiKey"] != apiKey ? (401, new JsonObject { ["Response"] = "False", ["Error"] = "Invalid API key!" })
+        : omdb["titles"]![title ?? ""] is { } poster ? (200, new JsonObject { ["Response"] = "True", ["Title"] = title, ["Poster"] = (string?)poster })
+        : (200, new JsonObject { ["Response"] = "False", ["Error"] = "Movie not found!" });
+    return (status, "application/json", Encoding.UTF8.GetBytes(answer.ToJsonString()));
 }
