@@ -36,7 +36,7 @@ internal static class DerivedPalette
         new("Theme00A8E1Brush", "accent", 1d, null, false),
         new("Theme233042Brush", "border", 1d, null, false),
         new("ThemeADB9CBBrush", "muted", 1d, null, false),
-        new("ThemeB0000000Brush", "background", 1d, "backdrop", false),
+        new("ThemeB0000000Brush", "background", 0.6901960784313725d, "backdrop", false),
         new("ThemeCC10141BBrush", "panel", 0.8d, "panel", false),
         new("Theme60000000Brush", "overlay", 0.3764705882352941d, "overlay", false)
     ];
