@@ -257,16 +257,16 @@ public static class AppearanceService
         catch { return cached; }
     }
 
-    public static void ApplyResources(WindowsAppearance p)
+    public static void ApplyResources(WindowsAppearance profile)
     {
         var resources = Application.Current.Resources;
         // Colours are known to be valid "#RRGGBB" only for profiles that went through Normalize.
-        Color C(string key) => (Color)ColorConverter.ConvertFromString(p.Colors[key])!;
-        SolidColorBrush B(string key, string? opacity = null, double alpha = 1)
+        Color ColorOf(string key) => (Color)ColorConverter.ConvertFromString(profile.Colors[key])!;
+        SolidColorBrush BrushOf(string key, string? opacity = null, double alpha = 1)
         {
             // Alpha is 255 × alpha × opacity%. For example, focus at .20 gives 51, and card with
             // opacity 80 gives 204.
-            var color = C(key); color.A = (byte)Math.Round(255 * alpha * (opacity == null ? 1 : p.Opacity[opacity] / 100.0));
+            var color = ColorOf(key); color.A = (byte)Math.Round(255 * alpha * (opacity == null ? 1 : profile.Opacity[opacity] / 100.0));
             return new SolidColorBrush(color);
         }
         var map = new Dictionary<string,(string key,string? opacity)>
@@ -280,13 +280,13 @@ public static class AppearanceService
             ["PlayerBrush"]=("player",null),["PlayerOverlayBrush"]=("overlay","overlay"),["BackdropBrush"]=("background","backdrop"),
             ["LiveBadgeBrush"]=("live",null),["LiveDotBrush"]=("danger",null),["DividerBrush"]=("border",null)
         };
-        foreach (var item in map) resources[item.Key] = B(item.Value.key,item.Value.opacity);
-        resources["LoginPanelBrush"] = B("card","login"); resources["RowIdleBrush"]=B("card","card"); resources["RowHoverBrush"]=B("focus",null,.20);
-        ApplyDerivedResources(resources, p);
-        resources["BrandName"]=p.AppName; resources["BrandTagline"]=p.Tagline;
-        resources["BrandLogoHeight"]=(double)p.LogoHeight; resources["BrandEyebrow"]="AHORA EN "+p.AppName.ToUpperInvariant(); resources["BrandPlayerLabel"]=p.AppName.ToUpperInvariant()+" PLAYER";
+        foreach (var item in map) resources[item.Key] = BrushOf(item.Value.key,item.Value.opacity);
+        resources["LoginPanelBrush"] = BrushOf("card","login"); resources["RowIdleBrush"]=BrushOf("card","card"); resources["RowHoverBrush"]=BrushOf("focus",null,.20);
+        ApplyDerivedResources(resources, profile);
+        resources["BrandName"]=profile.AppName; resources["BrandTagline"]=profile.Tagline;
+        resources["BrandLogoHeight"]=(double)profile.LogoHeight; resources["BrandEyebrow"]="AHORA EN "+profile.AppName.ToUpperInvariant(); resources["BrandPlayerLabel"]=profile.AppName.ToUpperInvariant()+" PLAYER";
         // Early in startup there may be no main window yet.
-        if (Application.Current.MainWindow != null) Application.Current.MainWindow.Title = p.AppName;
+        if (Application.Current.MainWindow != null) Application.Current.MainWindow.Title = profile.AppName;
     }
     private static void ApplyDerivedResources(ResourceDictionary resources, WindowsAppearance profile)
     {

@@ -39,8 +39,8 @@ public static class LegacyAppearanceAdapter
             appearance.Opacity["panel"] = panelOpacity;
         // The legacy height is halved and kept within 40 to 160, so 500 gives 160 and 60 gives 40;
         // zero or negative values are skipped.
-        if (ReadInt("loginLogoH") is { } old && old > 0)
-            appearance.LogoHeight = System.Math.Clamp(old / 2, 40, 160);
+        if (ReadInt("loginLogoH") is { } legacyHeight && legacyHeight > 0)
+            appearance.LogoHeight = Math.Clamp(legacyHeight / 2, 40, 160);
 
         return AppearanceService.Normalize(appearance);
 
